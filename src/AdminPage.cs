@@ -171,7 +171,7 @@ internal class AdminPage : BufPanel
             using (var path = Theme.Round(bar, 10))
             {
                 if (byMovie[k].Revenue > 0)
-                    using (var brush = new System.Drawing.Drawing2D.LinearGradientBrush(new RectangleF(bar.X, bar.Y, Math.Max(2, bar.Width), bar.Height), Theme.Accent2, Theme.Accent, 0))
+                    using (var brush = new System.Drawing.Drawing2D.LinearGradientBrush(new RectangleF(bar.X, bar.Y, Math.Max(2, bar.Width), bar.Height), Theme.Accent2, Theme.Accent, 0f))
                         g.FillPath(brush, path);
                 else using (var brush = new SolidBrush(Theme.Border)) g.FillPath(brush, path);
             }

@@ -33,7 +33,7 @@ class AnimatedPanel : Control
                 // Blob coordinates are logical 96-DPI units. At 144 DPI, k is 1.5, so a
                 // 400-pixel-wide panel gives a bounce edge at 266.7.
                 b.X += b.Dx; b.Y += b.Dy;
-                float k = DeviceDpi / 96f;
+                float k = Theme.Dpi / 96f;
                 if (b.X < 0 || b.X > Width / k) b.Dx = -b.Dx;
                 if (b.Y < 0 || b.Y > Height / k) b.Dy = -b.Dy;
             }
@@ -58,7 +58,7 @@ class AnimatedPanel : Control
         using (var bg = new LinearGradientBrush(ClientRectangle, Color.FromArgb(38, 18, 90), Color.FromArgb(190, 38, 92), 60f))
             g.FillRectangle(bg, ClientRectangle);
 
-        float k = DeviceDpi / 96f;
+        float k = Theme.Dpi / 96f;
         float h = Height / k;
         foreach (var b in blobs)
             using (var br = new SolidBrush(Color.FromArgb(b.A, b.C)))

@@ -26,7 +26,7 @@ internal class AuthForm : Form
         Text = "CineBook";
         FormBorderStyle = FormBorderStyle.None;
         StartPosition = FormStartPosition.CenterScreen;
-        // Autoscaling is off because every size goes through S() and DeviceDpi. Letting WinForms
+        // Autoscaling is off because every size goes through S() and Theme.Dpi. Letting WinForms
         // scale as well would scale everything twice.
         AutoScaleMode = AutoScaleMode.None;
         BackColor = Theme.Panel;
@@ -61,7 +61,7 @@ internal class AuthForm : Form
             var a = register ? tabReg : tabLogin;
             using var p = new Pen(Theme.Border, 1.5f);
             e.Graphics.DrawLine(p, S(60), a.Bottom + S(4), S(460), a.Bottom + S(4));
-            using var g = new LinearGradientBrush(new Rectangle(a.Left, a.Bottom + S(2), a.Width, S(4)), Theme.Accent, Theme.Accent2, 0);
+            using var g = new LinearGradientBrush(new Rectangle(a.Left, a.Bottom + S(2), a.Width, S(4)), Theme.Accent, Theme.Accent2, 0f);
             e.Graphics.FillRectangle(g, a.Left, a.Bottom + S(2), a.Width, S(4));
         };
 
@@ -90,21 +90,14 @@ internal class AuthForm : Form
         };
 
         // Scaling runs again on Load because the handle now exists. The rounded Region is only
-        // built once the handle exists, and DeviceDpi may now be the real monitor's.
+        // built once the handle exists.
         Load += (_, _) => { ApplyScale(); inLogin.Box.Select(); };
         ApplyScale();
         Relayout();
     }
 
     // масштабирование под DPI: всё задаётся в «железных» пикселях
-    private int S(int v) => (int)Math.Round(v * (DeviceDpi / 96.0));
-
-    protected override void OnDpiChanged(DpiChangedEventArgs e)
-    {
-        base.OnDpiChanged(e);
-        ApplyScale();
-        Relayout();
-    }
+    private int S(int v) => (int)Math.Round(v * (Theme.Dpi / 96.0));
 
     private void ApplyScale()
     {

@@ -91,7 +91,7 @@ internal class MovieCard : Control
         {
             if (hover)
             {
-                using var bb = new LinearGradientBrush(btn, Theme.Accent, Theme.Accent2, 0);
+                using var bb = new LinearGradientBrush(btn, Theme.Accent, Theme.Accent2, 0f);
                 g.FillPath(bb, bp);
             }
             else

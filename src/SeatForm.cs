@@ -6,7 +6,7 @@ class SeatForm : Form
     decimal discount;
     readonly ComboBox datePick = new() { DropDownStyle = ComboBoxStyle.DropDownList, Width = 142 },
         hallPick = new() { DropDownStyle = ComboBoxStyle.DropDownList, Width = 130 };
-    readonly TextBox promo = new() { Width = 150, PlaceholderText = "Промокод" };
+    readonly HintTextBox promo = new() { Width = 150, PlaceholderText = "Промокод" };
     string? time = Movie.Times[3];
     readonly SeatMap map = new() { Dock = DockStyle.Fill };
     readonly BufPanel right = new() { Dock = DockStyle.Right, Width = 370, BackColor = Theme.Panel };

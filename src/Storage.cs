@@ -76,7 +76,10 @@ internal static class Storage
     /// Changing the iteration count, algorithm or length makes every stored hash stop matching.
     /// </summary>
     private static string HashPw(string pw, byte[] salt)
-        => Convert.ToBase64String(Rfc2898DeriveBytes.Pbkdf2(pw, salt, 100_000, HashAlgorithmName.SHA256, 32));
+    {
+        using var kdf = new Rfc2898DeriveBytes(pw, salt, 100_000, HashAlgorithmName.SHA256);
+        return Convert.ToBase64String(kdf.GetBytes(32));
+    }
 
     /// <summary>
     /// "abc123" passes. "abcdef" and "12345678" fail.

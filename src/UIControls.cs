@@ -87,7 +87,7 @@ internal class RoundedInput : Control
     /// <summary>
     /// Exposed so callers can attach to the inner text box's own events.
     /// </summary>
-    public readonly TextBox Box = new TextBox();
+    public readonly HintTextBox Box = new HintTextBox();
 
     public RoundedInput()
     {
@@ -126,6 +126,22 @@ internal class RoundedInput : Control
         g.FillPath(b, path);
         using var pen = new Pen(focused ? Theme.Accent2 : Theme.Border, focused ? 2f : 1.2f);
         g.DrawPath(pen, path);
+    }
+}
+
+// Text box that draws a grey hint while it is empty (TextBox.PlaceholderText is missing on net48 and Mono).
+internal class HintTextBox : TextBox
+{
+    private string hint = "";
+    public string PlaceholderText { get => hint; set { hint = value ?? ""; Invalidate(); } }
+    protected override void OnTextChanged(EventArgs e) { Invalidate(); base.OnTextChanged(e); }
+    protected override void WndProc(ref Message m)
+    {
+        base.WndProc(ref m);
+        // WM_PAINT: the hint goes on top of what the box has just painted.
+        if (m.Msg != 0x000F || Text.Length > 0 || hint.Length == 0) return;
+        using var g = CreateGraphics();
+        TextRenderer.DrawText(g, hint, Font, ClientRectangle, Theme.Muted, TextFormatFlags.Left | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
     }
 }
 
