@@ -49,6 +49,11 @@ internal class MainForm : Form
         Controls.Add(content);
         Controls.Add(side);
         ShowPage(0);
+        var wheel = new WheelFilter(this);
+        Application.AddMessageFilter(wheel);
+        FormClosed += (_, _) => Application.RemoveMessageFilter(wheel);
+        // Скрытые сейчас афиша и панель администратора не входят в Controls окна.
+        Disposed += (_, _) => { catalogPage.Dispose(); admin?.Dispose(); };
     }
 
     /// <summary>0 афиша, 1 мои билеты, 2 кабинет, 3 администратор.</summary>
@@ -80,14 +85,20 @@ internal class MainForm : Form
         page = next;
     }
 
-    // Mono отдаёт колесо мыши окну с фокусом, поэтому прокручивается страница под курсором.
-    protected override void OnMouseWheel(MouseEventArgs e)
+    // Mono отдаёт колесо мыши элементу с фокусом, поэтому прокручивается страница под курсором.
+    private class WheelFilter(MainForm form) : IMessageFilter
     {
-        base.OnMouseWheel(e);
-        ScrollableControl? target = null;
-        for (Control? c = this; c != null; c = c.GetChildAtPoint(c.PointToClient(Cursor.Position)))
-            if (c is ScrollableControl { AutoScroll: true } s) target = s;
-        if (target != null) target.AutoScrollPosition = new Point(-target.AutoScrollPosition.X, -target.AutoScrollPosition.Y - e.Delta);
+        public bool PreFilterMessage(ref Message m)
+        {
+            if (m.Msg != 0x020A || Control.FromHandle(m.HWnd)?.FindForm() != form) return false;
+            ScrollableControl? target = null;
+            for (Control? c = form; c != null; c = c.GetChildAtPoint(c.PointToClient(Cursor.Position)))
+                if (c is ScrollableControl { AutoScroll: true } s) target = s;
+            if (target == null) return false;
+            int delta = (short)((long)m.WParam >> 16);
+            target.AutoScrollPosition = new Point(-target.AutoScrollPosition.X, -target.AutoScrollPosition.Y - delta);
+            return true;
+        }
     }
 
     // Страница раздела: заголовок, подпись и содержимое под ними.
@@ -271,7 +282,7 @@ internal class MainForm : Form
             var r = new RectangleF(486 + i * 162, 0, 150, 150);
             using (var path = Theme.Round(r, 18))
             using (var b = new SolidBrush(Theme.Card)) g.FillPath(b, path);
-            using (var f = Theme.F(i == 2 ? 12 : 22, FontStyle.Bold))
+            using (var f = Theme.F(i == 2 ? 11 : 22, FontStyle.Bold))
                 Theme.Draw(g, stats[i].Item1, f, Theme.Text, new RectangleF(r.X + 14, r.Y + 30, r.Width - 28, 60), StringAlignment.Near, StringAlignment.Center, i == 2);
             Theme.Draw(g, stats[i].Item2, small, Theme.Muted, new RectangleF(r.X + 14, r.Y + 104, r.Width - 28, 22));
         }
