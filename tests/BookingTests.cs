@@ -4,13 +4,6 @@ public class BookingTests
 {
     private static readonly DateTime Tomorrow = DateTime.Today.AddDays(1);
 
-    private static Ticket Sold(string login, string film, DateTime date, string time, params string[] seats)
-    {
-        var t = new Ticket { Code = Ui.Unique("T"), Login = login, Movie = film, Time = time, Date = date, Seats = [.. seats], Total = 100, Purchased = DateTime.Now };
-        Storage.AddTicket(t);
-        return t;
-    }
-
     // Job 6: auto-pick, promo code, 15-minute hold and the demo payment in the seat window.
     [Fact]
     public void SeatWindowPicksHoldsAndBuysSeatsWithPromoCode()
@@ -61,9 +54,9 @@ public class BookingTests
     {
         string film = Ui.Unique("f");
         var day = DateTime.Today.AddDays(2);
-        Sold("a", film, day.AddHours(10), "10:30", "A1");
-        Sold("a", film, day, "10:30", "A2").Status = "Возвращён";
-        Sold("a", film, day, "13:15", "A3");
+        Ui.Sold("a", film, day.AddHours(10), "10:30", "A1");
+        Ui.Sold("a", film, day, "10:30", "A2").Status = "Возвращён";
+        Ui.Sold("a", film, day, "13:15", "A3");
         Storage.AddTicket(new Ticket { Code = Ui.Unique("T"), Login = "a", Movie = film, Time = "10:30", Date = day, Hall = "Зал 2", Seats = ["A4"] });
         Storage.Reserve(new Reservation { Movie = film, Time = "10:30", Date = day, Seats = ["B1"] });
         Storage.Reserve(new Reservation { Movie = film, Time = "10:30", Date = day, Seats = ["B2"], Expires = DateTime.Now.AddSeconds(-1) });
@@ -74,7 +67,7 @@ public class BookingTests
     public void HoldIsRefusedOnAnyTakenSeatEvenByTheSameUserUntilReleased()
     {
         string film = Ui.Unique("f");
-        Sold("a", film, Tomorrow, "13:15", "A1");
+        Ui.Sold("a", film, Tomorrow, "13:15", "A1");
         var hold = new Reservation { Login = "a", Movie = film, Time = "13:15", Date = Tomorrow, Seats = ["C1", "C2"] };
         Storage.Reserve(hold);
         var again = new Reservation { Login = "a", Movie = film, Time = "13:15", Date = Tomorrow, Seats = ["C2", "C3"] };
@@ -122,10 +115,10 @@ public class BookingTests
     {
         var u = Ui.NewUser();
         string film = Ui.Unique("Фильм ");
-        var today = Sold(u.Login, film, DateTime.Today, "22:15", "A1");
+        var today = Ui.Sold(u.Login, film, DateTime.Today, "22:15", "A1");
         today.Purchased = DateTime.Now.AddHours(-2);
-        var newest = Sold(u.Login, film, Tomorrow, "10:30", "B1", "B2");
-        Sold(Ui.NewUser().Login, film, Tomorrow, "10:30", "C1");
+        var newest = Ui.Sold(u.Login, film, Tomorrow, "10:30", "B1", "B2");
+        Ui.Sold(Ui.NewUser().Login, film, Tomorrow, "10:30", "C1");
         using var main = new MainForm(u);
         main.Show();
         Ui.Click(Ui.Find<NavItem>(main, "Мои билеты"));
@@ -150,10 +143,10 @@ public class BookingTests
     public void ReturnIgnoresOtherUsersAndFreesTheSeats()
     {
         string film = Ui.Unique("f");
-        var t = Sold("owner", film, Tomorrow, "16:45", "D4");
+        var t = Ui.Sold("owner", film, Tomorrow, "16:45", "D4");
         Storage.ReturnTicket(t.Code, "stranger");
         Assert.Equal("Оплачен", t.Status);
-        var late = Sold("owner", film, DateTime.Today.AddDays(-1), "16:45", "D5");
+        var late = Ui.Sold("owner", film, DateTime.Today.AddDays(-1), "16:45", "D5");
         Assert.Throws<InvalidOperationException>(() => Storage.ReturnTicket(late.Code, "owner"));
         Storage.ReturnTicket(t.Code, "OWNER");
         Assert.Equal("Возвращён", t.Status);

@@ -2,12 +2,8 @@ namespace CineBook.Tests;
 
 public class PassportTests
 {
-    private static Ticket Buy(User u, string film, string time, params string[] seats)
-    {
-        var t = new Ticket { Code = Ui.Unique("P"), Login = u.Login, Movie = film, Time = time, Date = DateTime.Today.AddDays(1), Seats = [.. seats], Purchased = DateTime.Now };
-        Storage.AddTicket(t);
-        return t;
-    }
+    private static Ticket Buy(User u, string film, string time, params string[] seats) =>
+        Ui.Sold(u.Login, film, DateTime.Today.AddDays(1), time, seats);
 
     private static Movie Film(int i) => Movie.All.Single(m => m.Title == Movie.Defaults()[i].Title);
 

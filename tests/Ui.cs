@@ -27,6 +27,14 @@ internal static class Ui
         return u!;
     }
 
+    /// <summary>Stores a paid ticket, as a purchase in the seat window does.</summary>
+    public static Ticket Sold(string login, string film, DateTime date, string time, params string[] seats)
+    {
+        var t = new Ticket { Code = Unique("T"), Login = login, Movie = film, Time = time, Date = date, Seats = [.. seats], Total = 100, Purchased = DateTime.Now };
+        Storage.AddTicket(t);
+        return t;
+    }
+
     public static User Admin => Storage.Users.First(u => u.IsAdmin);
 
     public static IEnumerable<T> All<T>(Control root) where T : Control
