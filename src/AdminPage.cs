@@ -319,9 +319,9 @@ internal class AdminPage : BufPanel
             // Duplicates are matched by trimmed title, ignoring case. Rows added earlier from the
             // same file count too, because they are added to Storage at once.
             if (Storage.Movies.Any(m => m.Title.Equals(parts[0].Trim(), StringComparison.OrdinalIgnoreCase))) { skipped++; continue; }
-            // Minutes use the current culture. Rating and price need '.' as the decimal mark.
-            if (!int.TryParse(parts[2], out int minutes) || !double.TryParse(parts[3], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out double rating) ||
-                !decimal.TryParse(parts[4], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out decimal price)) { skipped++; continue; }
+            // Minutes use the current culture. Rating and price take ',' or '.' as the decimal mark, as in the film editor.
+            if (!int.TryParse(parts[2], out int minutes) || !double.TryParse(parts[3].Trim().Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double rating) ||
+                !decimal.TryParse(parts[4].Trim().Replace(',', '.'), System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out decimal price)) { skipped++; continue; }
             // All imported films get the same fixed colours.
             Movie m = new(parts[0].Trim(), parts[1].Trim(), minutes, rating, price, Color.FromArgb(255, 70, 150), Color.FromArgb(45, 30, 130), parts.Length > 5 ? string.Join(";", parts.Skip(5)) : "Добавлен из CSV.");
             Storage.Movies.Add(m);

@@ -89,9 +89,9 @@ internal class AuthForm : Form
             else if (e.KeyCode == Keys.Escape) DialogResult = DialogResult.Cancel;
         };
 
-        // Scaling runs again on Load because the handle now exists. The rounded Region is only
+        // Scaling and layout run again on Load because the handle now exists. The rounded Region is only
         // built once the handle exists.
-        Load += (_, _) => { ApplyScale(); inLogin.Box.Select(); };
+        Load += (_, _) => { ApplyScale(); Relayout(); inLogin.Box.Select(); };
         ApplyScale();
         Relayout();
     }

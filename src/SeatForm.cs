@@ -30,12 +30,12 @@ class SeatForm : Form
         MaximizeBox = false; MinimizeBox = false; BackColor = Theme.Bg; DoubleBuffered = true;
         map.BasePrice = m.Price;
 
+        var posterRect = new Rectangle(24, 24, 322, 150);
         right.Paint += (_, e) =>
         {
             Theme.Smooth(e.Graphics);
-            Posters.Draw(e.Graphics, movie, new RectangleF(24, 24, 292, 150), 16);
+            Posters.Draw(e.Graphics, movie, posterRect, 16);
         };
-        var posterRect = new Rectangle(24, 24, 322, 150);
         right.MouseMove += (_, e) =>
             right.Cursor = posterRect.Contains(e.Location) ? Cursors.Hand : Cursors.Default;
         right.MouseClick += (_, e) =>

@@ -32,13 +32,15 @@ public class AccountTests
     public void SignInTabRefusesWrongPasswordThenOpensBuiltInAdmin()
     {
         using var auth = new AuthForm();
+        auth.Show();
         var boxes = Ui.All<RoundedInput>(auth).ToList();
         var submit = Ui.Find<RoundedButton>(auth, "Войти");
         boxes[0].Box.Text = Storage.DefaultAdminLogin;
         boxes[2].Box.Text = "wrong1";
         Ui.Click(submit);
         Assert.Null(auth.Result);
-        Assert.Contains(Ui.All<Label>(auth), l => l.Text == "Неверный логин или пароль");
+        var err = Ui.All<Label>(auth).Single(l => l.Text == "Неверный логин или пароль");
+        Assert.InRange(err.Top, boxes[2].Bottom, submit.Top - err.Height);
 
         boxes[2].Box.Text = Storage.DefaultAdminPassword;
         Ui.Click(submit);

@@ -94,10 +94,10 @@ public class AdminTests
         File.WriteAllLines(path,
         [
             "title;genre;minutes;rating;price;description",
-            $"{a};Драма;100;7.5;350;Первая; вторая часть",
-            $"{b};Комедия;90;6;300",
+            $"{a};Драма;100;7.5;450.5;Первая; вторая часть",
+            $"{b};Комедия;90;7,5;450,50",
             $"{a.ToUpperInvariant()};Драма;100;7.5;350",
-            $"{Ui.Unique("x")};Драма;долго;7;350",
+            $"{Ui.Unique("x")};Драма;100;7,5,1;350",
             "короткая;строка",
         ]);
         using var main = OpenAdmin("Фильмы");
@@ -105,8 +105,9 @@ public class AdminTests
         Ui.Click(Ui.Find<RoundedButton>(main, "Импорт CSV"));
         Assert.Contains("Добавлено: 2; пропущено: 3", seen[1]);
         var first = Storage.Movies.Single(m => m.Title == a);
-        Assert.Equal((100, 7.5, 350m, "Первая; вторая часть"), (first.Minutes, first.Rating, first.Price, first.Description));
-        Assert.Equal("Добавлен из CSV.", Storage.Movies.Single(m => m.Title == b).Description);
+        Assert.Equal((100, 7.5, 450.5m, "Первая; вторая часть"), (first.Minutes, first.Rating, first.Price, first.Description));
+        var second = Storage.Movies.Single(m => m.Title == b);
+        Assert.Equal((7.5, 450.5m, "Добавлен из CSV."), (second.Rating, second.Price, second.Description));
         Assert.Contains(Ui.All<DataGridView>(main).Single().Rows.Cast<DataGridViewRow>(), r => r.Tag == first);
     }
 
