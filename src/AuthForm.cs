@@ -19,6 +19,7 @@ internal class AuthForm : Form
     private readonly StrengthBar bar = new() { Width = 400 };
     private readonly RoundedButton btn = new() { Width = 400, Height = 52, Font = Theme.F(12, FontStyle.Bold) };
     private bool register;
+    private bool shaking;
     private Point dragStart, formStart;
 
     public AuthForm()
@@ -128,7 +129,8 @@ internal class AuthForm : Form
         if (IsHandleCreated)
         {
             Region?.Dispose();
-            Region = new Region(Theme.Round(new RectangleF(0, 0, Width, Height), S(22)));
+            using var outline = Theme.Round(new RectangleF(0, 0, Width, Height), S(22));
+            Region = new Region(outline);
         }
         right.Invalidate();
         left.Invalidate();
@@ -184,12 +186,15 @@ internal class AuthForm : Form
     private void Shake()
     {
         // Nine ticks alternate the form 8 px left and right every 25 ms. On the tenth tick it goes
-        // back to x0 and the timer disposes itself, so it shakes for about a quarter second.
+        // back to x0 and the timer disposes itself, so it shakes for about a quarter second. A
+        // shake that comes during one is dropped, so x0 is always the resting place.
+        if (shaking) return;
+        shaking = true;
         int x0 = Left, n = 0;
         var t = new System.Windows.Forms.Timer { Interval = 25 };
         t.Tick += (_, _) =>
         {
-            if (++n >= 10) { Left = x0; t.Stop(); t.Dispose(); return; }
+            if (++n >= 10) { Left = x0; shaking = false; t.Stop(); t.Dispose(); return; }
             Left = x0 + (n % 2 == 0 ? -8 : 8);
         };
         t.Start();

@@ -153,7 +153,7 @@ namespace CineBook
                 NumberStyles.Float, CultureInfo.InvariantCulture, out double rating) || rating < 0 || rating > 10)
             { err.Text = "Рейтинг: число от 0 до 10"; return; }
             if (!decimal.TryParse(inPrice.Value.Trim().Replace(',', '.'),
-                NumberStyles.Number, CultureInfo.InvariantCulture, out decimal price) || price <= 0)
+                NumberStyles.Number, CultureInfo.InvariantCulture, out decimal price) || Math.Round(price) <= 0)
             { err.Text = "Цена: положительное число"; return; }
             string trailer = inTrailer.Value.Trim();
             // An empty link is allowed; otherwise it must be an absolute http or https URI.

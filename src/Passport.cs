@@ -72,12 +72,14 @@ namespace CineBook
             var byTitle = Storage.Movies.GroupBy(m => m.Title)
                 .ToDictionary(g => g.Key, g => g.First());
             var genres = new Dictionary<string, int>();
+            var counted = new HashSet<string>();
             double minutes = 0;
+            // Hours count every session; a genre counts each film once.
             foreach (Ticket t in tickets)
                 if (byTitle.TryGetValue(t.Movie, out Movie m))
                 {
                     minutes += m.Minutes;
-                    genres[m.Genre] = genres.GetValueOrDefault(m.Genre) + 1;
+                    if (counted.Add(m.Title)) genres[m.Genre] = genres.GetValueOrDefault(m.Genre) + 1;
                 }
             r.Hours = minutes / 60.0;
             if (genres.Count > 0)

@@ -192,8 +192,8 @@ class SeatForm : Form
             MessageBox.Show(this, "Сначала выберите места."); return;
         }
         // Releases any earlier hold first, so reserving again never leaves two holds for this
-        // customer.
-        if (reservationId.Length > 0) Storage.ReleaseReservation(reservationId);
+        // customer, and a failed new hold leaves none.
+        ReleaseCurrentReservation();
         try
         {
             var r = new Reservation

@@ -24,10 +24,11 @@ internal static class Storage
     private static Db Load()
     {
         Db? d = null;
-        // A missing, unreadable or invalid file, or one containing JSON null, all fall back to an
-        // empty database. The first Write then replaces the file.
+        // A missing or invalid file, or one containing JSON null, falls back to an empty database,
+        // and the first Write then replaces the file. An invalid one is first copied to
+        // data.json.bak; one that cannot even be copied (locked or unreadable) fails the load.
         try { if (File.Exists(FilePath)) d = JsonSerializer.Deserialize<Db>(File.ReadAllText(FilePath)); }
-        catch { /* corrupted file - we start over with an empty database */ }
+        catch { File.Copy(FilePath, FilePath + ".bak", true); /* corrupted file - kept as data.json.bak, we start over with an empty database */ }
         d ??= new Db();
         bool changed = false;
         // The flag is persisted, so films the administrator deletes are not seeded again.

@@ -48,6 +48,23 @@ public class AccountTests
     }
 
     [Fact]
+    public void DamagedDataFileIsKeptAsBakAndLoadStartsOverWithTheAdmin()
+    {
+        Storage.Commit();
+        string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CineBook", "data.json");
+        const string damaged = "{\"Users\":[{\"Login\":\"keepme\"";
+        File.WriteAllText(file, damaged);
+        try
+        {
+            var load = typeof(Storage).GetMethod("Load", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!;
+            var db = (Db)load.Invoke(null, null)!;
+            Assert.Equal(damaged, File.ReadAllText(file + ".bak"));
+            Assert.Equal(Storage.DefaultAdminLogin, db.Users.Single(u => u.IsAdmin).Login);
+        }
+        finally { Storage.Commit(); }
+    }
+
+    [Fact]
     public void RegisterRulesInTheirOrder()
     {
         string login = Ui.Unique("r"), email = login + "@test.io";

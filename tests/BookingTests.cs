@@ -50,6 +50,24 @@ public class BookingTests
     }
 
     [Fact]
+    public void FailedNewHoldDropsTheOldOneSoNothingIsBought()
+    {
+        var film = new Movie { Title = Ui.Unique("Сеанс ") };
+        using var f = new SeatForm(Ui.NewUser(), film);
+        f.Show();
+        Ui.All<SeatMap>(f).Single().SetSelection(["A1"]);
+        var reserve = Ui.Find<RoundedButton>(f, "Забронировать на 15 минут");
+        Ui.Click(reserve);
+        Ui.Sold("other", film.Title, Tomorrow, "19:30", "A1");
+        var seen = Ui.OnModal(Ui.Ok, Ui.Ok);
+        Ui.Click(reserve);
+        Ui.Click(Ui.Find<RoundedButton>(f, "Оплатить (демо)"));
+        Assert.Equal(2, seen.Count(s => s.Contains("Одно или несколько мест уже заняты.")));
+        Assert.Contains(Ui.All<Label>(f), l => l.Text == "Места не забронированы");
+        Assert.Single(Storage.Tickets, t => t.Movie == film.Title);
+    }
+
+    [Fact]
     public void TakenCountsSoldAndLiveHeldSeatsOfThatShowOnly()
     {
         string film = Ui.Unique("f");
