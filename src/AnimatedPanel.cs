@@ -66,7 +66,7 @@ class AnimatedPanel : Control
 
         // The logo square spans 40–98 by 44–102. The triangle's middle point (y 73) sits on its
         // vertical centre.
-        using (var path = Theme.Round(Cp(40, 44, 58, 58), 16 * k))
+        using (var path = Theme.Round(Scaled(40, 44, 58, 58), 16 * k))
         using (var br = new SolidBrush(Color.FromArgb(235, 255, 255, 255)))
             g.FillPath(br, path);
         // Треугольник внутри логотипа
@@ -76,13 +76,13 @@ class AnimatedPanel : Control
                 new PointF(60 * k, 58 * k), new PointF(60 * k, 88 * k), new PointF(83 * k, 73 * k),
             });
         using var title = Theme.F(30, FontStyle.Bold);
-        Theme.Draw(g, "CineBook", title, Color.White, Cp(112, 44, 280, 58), StringAlignment.Near, StringAlignment.Center);
+        Theme.Draw(g, "CineBook", title, Color.White, Scaled(112, 44, 280, 58), StringAlignment.Near, StringAlignment.Center);
 
         using var headline = Theme.F(26, FontStyle.Bold);
         // The text block is measured from the bottom. The last bullet row ends at y + 211, which
         // leaves 59 logical units below it.
         float y = h - 270;
-        Theme.Draw(g, "Билеты в кино\nбез очередей", headline, Color.White, Cp(40, y, 340, 100), StringAlignment.Near, StringAlignment.Near, true);
+        Theme.Draw(g, "Билеты в кино\nбез очередей", headline, Color.White, Scaled(40, y, 340, 100), StringAlignment.Near, StringAlignment.Near, true);
 
         string[] bullets = { "Свежая афиша каждый день", "Выбор мест на схеме зала", "Все билеты — в личном кабинете" };
         using var bf = Theme.F(11);
@@ -91,11 +91,11 @@ class AnimatedPanel : Control
             float by = y + 115 + i * 34;
             using (var dot = new SolidBrush(Color.FromArgb(230, 255, 255, 255)))
                 g.FillEllipse(dot, 42 * k, (by + 8) * k, 10 * k, 10 * k);
-            Theme.Draw(g, bullets[i], bf, Color.FromArgb(235, 255, 255, 255), Cp(64, by, 316, 28), StringAlignment.Near, StringAlignment.Center);
+            Theme.Draw(g, bullets[i], bf, Color.FromArgb(235, 255, 255, 255), Scaled(64, by, 316, 28), StringAlignment.Near, StringAlignment.Center);
         }
 
         // Scales a logical rectangle to device pixels. At k = 1.5, (40, 44, 58, 58) becomes (60,
         // 66, 87, 87).
-        RectangleF Cp(float x, float y, float w, float h) => new(x * k, y * k, w * k, h * k);
+        RectangleF Scaled(float x, float y, float w, float h) => new(x * k, y * k, w * k, h * k);
     }
 }

@@ -37,7 +37,7 @@ internal static class Catalog
     };
 
     // Title heads and tails, description parts and taglines per genre.
-    private static readonly Dictionary<string, G> Data = new()
+    private static readonly Dictionary<string, GenreData> Data = new()
     {
         ["Фантастика"] = new(
             S("Хроники|Код|Сигнал|Эхо|Миссия|Горизонт|Тайна|Орбита"),
@@ -214,5 +214,5 @@ internal static class Catalog
     // Fallback taglines for a genre that is not in the catalog.
     private static readonly string[] GenericTags = { "Скоро в кино.", "История, которую вы запомните.", "Не пропустите." };
 
-    private record G(string[] Heads, string[] Tails, string[] Setups, string[] Conflicts, string[] Tags);
+    private record GenreData(string[] Heads, string[] Tails, string[] Setups, string[] Conflicts, string[] Tags);
 }
