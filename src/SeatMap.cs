@@ -105,8 +105,7 @@ internal class SeatMap : Control
                 if (score > bestScore)
                 {
                     bestScore = score;
-                    int start = c;
-                    best = Enumerable.Range(0, count).Select(k => Name(r, start + k)).ToList();
+                    best = Enumerable.Range(0, count).Select(k => Name(r, c + k)).ToList();
                 }
             }
         return best;

@@ -34,7 +34,7 @@ internal static class Storage
         // The flag is persisted, so films the administrator deletes are not seeded again.
         if (!d.MoviesSeeded)        // films created for the first time; after that they are managed by the administrator
         {
-            d.Movies.AddRange(CineBook.Movie.Defaults());
+            d.Movies.AddRange(Movie.Defaults());
             d.MoviesSeeded = true;
             changed = true;
         }
